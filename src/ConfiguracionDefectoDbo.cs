@@ -102,10 +102,8 @@ namespace Evveto.Financ.SP.Configuracion.Infraestructura.Dbo
                     new SqlParameter("valor", obj.valor)
                 };
 
-                // The result is overwritten here, so for copied indexes it reports only whether a
-                // company-0 row was updated. If no company-0 row exists the method returns false,
-                // even though the insert succeeded.
-                resultado = base.CrearNuevo(query, parametrosCero) > 0;
+                // The result stays that of the company's own row.
+                base.CrearNuevo(query, parametrosCero);
             }
 
             return resultado;
@@ -116,7 +114,7 @@ namespace Evveto.Financ.SP.Configuracion.Infraestructura.Dbo
         #region Actualizar
         /// <summary>
         /// Updates the company's row, then copies the same value to company 0 in the same way as
-        /// CrearNuevo, and the result again reflects only that copy.
+        /// CrearNuevo.
         /// </summary>
         private bool Actualizar(ConfiguracionDefecto obj)
         {
@@ -145,7 +143,7 @@ namespace Evveto.Financ.SP.Configuracion.Infraestructura.Dbo
                     new SqlParameter("valor", obj.valor)
                 };
 
-                resultado = base.CrearNuevo(query, parametrosCero) > 0;
+                base.CrearNuevo(query, parametrosCero);
             }
             return resultado;
         }
