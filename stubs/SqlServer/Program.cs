@@ -59,16 +59,17 @@ class Sesion
             {
                 red = cliente.GetStream();
                 byte[] datos = LeerMensaje(out byte tipo);
-                if (datos == null || tipo != 0x12)
+                if (tipo != 0x12)
                     return;
                 Enviar(RespuestaPrelogin());
                 datos = LeerMensaje(out tipo);
-                if (datos == null || tipo != 0x10 || !Login(datos))
+                if (tipo != 0x10 || !Login(datos))
                     return;
-                while ((datos = LeerMensaje(out tipo)) != null)
+                while (true)
                 {
+                    datos = LeerMensaje(out tipo);
                     if (tipo == 0x01)
-                        Ejecutar(Texto(datos, LeerInt(datos, 0), datos.Length - LeerInt(datos, 0)), new List<(string, object)>(), false);
+                        Ejecutar(Encoding.Unicode.GetString(datos.AsSpan(LeerInt(datos, 0))), new List<(string, object)>(), false);
                     else if (tipo == 0x03)
                         Rpc(datos);
                     else if (tipo == 0x06)
@@ -80,6 +81,7 @@ class Sesion
         }
         catch (IOException)
         {
+            // The client has gone.
         }
         finally
         {
@@ -88,37 +90,21 @@ class Sesion
     }
 
     /// <summary>
-    /// Reads packets up to the one with the end-of-message bit; null when the client has gone.
+    /// Reads packets up to the one with the end-of-message bit.
     /// </summary>
     byte[] LeerMensaje(out byte tipo)
     {
         var mensaje = new MemoryStream();
         byte[] cabecera = new byte[8];
-        tipo = 0;
         do
         {
-            if (!LeerExacto(cabecera))
-                return null;
+            red.ReadExactly(cabecera);
             tipo = cabecera[0];
             byte[] cuerpo = new byte[BinaryPrimitives.ReadUInt16BigEndian(cabecera.AsSpan(2)) - 8];
-            if (!LeerExacto(cuerpo))
-                return null;
+            red.ReadExactly(cuerpo);
             mensaje.Write(cuerpo);
         } while ((cabecera[1] & 0x01) == 0);
         return mensaje.ToArray();
-    }
-
-    bool LeerExacto(byte[] destino)
-    {
-        try
-        {
-            red.ReadExactly(destino);
-            return true;
-        }
-        catch (EndOfStreamException)
-        {
-            return false;
-        }
     }
 
     /// <summary>
@@ -312,19 +298,17 @@ class Sesion
                 afectadas = lector.RecordsAffected;
             }
 
-            string verbo = sql.TrimStart().Split(' ', '\r', '\n', '\t')[0].ToUpperInvariant();
-            ushort comandoTds = verbo switch { "INSERT" => 0xC3, "DELETE" => 0xC4, "UPDATE" => 0xC5, _ => 0 };
             bool cuenta = !conFilas && afectadas >= 0;
             if (rpc)
             {
                 if (cuenta)
-                    Done(w, 0xFF, DoneMas | DoneCuenta, comandoTds, afectadas);
+                    Done(w, 0xFF, DoneMas | DoneCuenta, 0, afectadas);
                 w.Write((byte)0x79);
                 w.Write(0);
                 Done(w, 0xFE, 0, 0, 0);
             }
             else
-                Done(w, 0xFD, cuenta ? DoneCuenta : (ushort)0, comandoTds, Math.Max(afectadas, 0));
+                Done(w, 0xFD, cuenta ? DoneCuenta : (ushort)0, 0, Math.Max(afectadas, 0));
         }
         catch (Exception e)
         {
