@@ -25,9 +25,9 @@ namespace Evveto.Financ.SP.Configuracion.Infraestructura.Dbo
         }
 
         /// <summary>
-        /// Saves every property marked with ClasePropiedad whose GuardarDatos is set. Each one
-        /// becomes a single row keyed by company and PropiedadNombre, in the section
-        /// PropiedadSeccion.
+        /// Saves every property marked with ClasePropiedad whose GuardarDatos is set and whose value
+        /// is not null. Each one becomes a single row keyed by company and PropiedadNombre, in the
+        /// section PropiedadSeccion.
         /// </summary>
         public bool Registrar(Entidades.Configuracion configuracion)
         {
@@ -44,15 +44,13 @@ namespace Evveto.Financ.SP.Configuracion.Infraestructura.Dbo
                         if (atributo is Entidades.ClasePropiedad)
                         {
                             Entidades.ClasePropiedad x = (Entidades.ClasePropiedad)atributo;
-                            if (x.GuardarDatos)
+                            if (x.GuardarDatos && valor != null)
                             {
                                 Entidades.ConfiguracionDefecto config = new Entidades.ConfiguracionDefecto();
                                 config.empresaCodigo = configuracion.empresaCodigo;
                                 config.indice = x.PropiedadNombre;
                                 config.seccion = x.PropiedadSeccion;
 
-                                // A null property value throws here. The outer catch rethrows it
-                                // as Exception, so properties saved before it stay saved.
                                 Type t = valor.GetType();
 
                                 // Booleans are stored as "1" or "0", for example true becomes "1".
@@ -108,10 +106,11 @@ namespace Evveto.Financ.SP.Configuracion.Infraestructura.Dbo
                                            miembro.PropertyType;
                                 object obj = null;
                                 Entidades.ConfiguracionDefecto c = new ConfiguracionDefectoDbo().ObtenerConfiguracion(empresaCodigo, x.PropiedadNombre);
-                                // A stored "1" becomes true, and any other text becomes false.
+                                // A stored "1" becomes true, and any other text becomes false. A
+                                // missing row gives null, so the property takes its default.
                                 if (nullType == typeof(bool))
                                 {
-                                    if (c.valor.GetType() == typeof(String))
+                                    if (c.valor?.GetType() == typeof(String))
                                         obj = (c.valor == null) ? null : Convert.ChangeType((c.valor == "1") ? 1 : 0, nullType);
                                     else
                                         obj = (c.valor == null) ? null : Convert.ChangeType(c.valor, nullType);
@@ -120,7 +119,7 @@ namespace Evveto.Financ.SP.Configuracion.Infraestructura.Dbo
                                 {
                                     // A blank or whitespace-only value becomes 0 instead of
                                     // failing the conversion.
-                                    if (c.valor.Trim().Equals(""))
+                                    if (c.valor != null && c.valor.Trim().Equals(""))
                                         obj = 0;
                                     else
                                         obj = (c.valor == null) ? null : Convert.ChangeType(c.valor, nullType);

@@ -59,6 +59,9 @@ namespace Evveto.Financ.SP.Configuracion.Pruebas
             Entidades.Configuracion leida = dbo.ObtenerConfiguracion(4);
 
             Assert.Equal((4, 12), (leida.empresaCodigo, leida.empresaUsuario));
+
+            // A company with no stored row gets the property's default.
+            Assert.Equal(0, dbo.ObtenerConfiguracion(5).empresaUsuario);
         }
     }
 }
