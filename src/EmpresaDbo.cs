@@ -35,7 +35,7 @@ namespace Evveto.Financ.SP.Configuracion.Infraestructura.Dbo
         {
             String strConexionMaestra = "";
 
-            strConexionMaestra = @"Data Source=@servidor;Initial Catalog=@baseDeDatos;Persist Security Info=@seguridadIntegrada;User ID=@usuario;Password=@password; Encrypt=False";
+            strConexionMaestra = @"Data Source=@servidor;Initial Catalog=@baseDeDatos;Integrated Security=@seguridadIntegrada;User ID=@usuario;Password=@password; Encrypt=False";
 
             strConexionMaestra = strConexionMaestra.Replace("@servidor", informacionConexion.servidor);
             strConexionMaestra = strConexionMaestra.Replace("@baseDeDatos", informacionConexion.baseDeDatos);

@@ -26,6 +26,13 @@ namespace Evveto.Financ.SP.Configuracion.Pruebas
             Global.BuscaParametrosConexion(Conexion(), null);
             Assert.Null(Global.currentUsuer);
             Assert.Equal(3, Global.empresaCodigoActual);
+
+            // The seguridadIntegrada flag asks for Windows authentication, and the password is not kept.
+            Evveto.FrameWork.Entidad.Conexion integrada = Conexion();
+            integrada.seguridadIntegrada = true;
+            Global.BuscaParametrosConexion(integrada, null);
+            SqlConnectionStringBuilder cadena = new SqlConnectionStringBuilder(Global.conexionString);
+            Assert.Equal((true, false), (cadena.IntegratedSecurity, cadena.PersistSecurityInfo));
         }
 
         /// <summary>

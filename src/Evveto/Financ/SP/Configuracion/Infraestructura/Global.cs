@@ -41,14 +41,14 @@ namespace Evveto.Financ.SP.Configuracion.Infraestructura
         private static bool FormaStringConexion()
         {
 
-            _conexionString = @"Data Source=@servidor;Initial Catalog=@baseDeDatos;Persist Security Info=@seguridadIntegrada;User ID=@usuario;Password=@password;Encrypt=False";
+            _conexionString = @"Data Source=@servidor;Initial Catalog=@baseDeDatos;Integrated Security=@seguridadIntegrada;User ID=@usuario;Password=@password;Encrypt=False";
 
             _conexionString = _conexionString.Replace("@servidor", informacionConexion.servidor);
             _conexionString = _conexionString.Replace("@baseDeDatos", informacionConexion.baseDeDatos);
             _conexionString = _conexionString.Replace("@usuario", informacionConexion.usuario);
             _conexionString = _conexionString.Replace("@password", informacionConexion.password);
 
-            // The seguridadIntegrada flag decides the Persist Security Info value, written as
+            // The seguridadIntegrada flag decides the Integrated Security value, written as
             // "true" or "false".
             if (informacionConexion.seguridadIntegrada)
                 _conexionString = _conexionString.Replace("@seguridadIntegrada", "true");
