@@ -120,10 +120,10 @@ namespace Evveto.Financ.SP.Configuracion.Infraestructura.Dbo
         private OrigenBaseDeDatos ConvierteReaderAObjeto(IDataReader reader)
         {
             OrigenBaseDeDatos OrigenBaseDeDatos = new OrigenBaseDeDatos();
-            OrigenBaseDeDatos.empresaCodigo = (int)ReaderToInt(reader, "CODIEMPR");
-            OrigenBaseDeDatos.nombreBaseDeDatos = (string)ReaderToString(reader, "NOMBBDAT");
-            OrigenBaseDeDatos.nombreEmpresa = (string)ReaderToString(reader, "NOMBEMPR");
-            OrigenBaseDeDatos.nombreServidor = (string)ReaderToString(reader, "NOMBSERV");
+            OrigenBaseDeDatos.empresaCodigo = ReaderToInt(reader, "CODIEMPR");
+            OrigenBaseDeDatos.nombreBaseDeDatos = ReaderToString(reader, "NOMBBDAT");
+            OrigenBaseDeDatos.nombreEmpresa = ReaderToString(reader, "NOMBEMPR");
+            OrigenBaseDeDatos.nombreServidor = ReaderToString(reader, "NOMBSERV");
             OrigenBaseDeDatos.empresaPrincipal = ReaderToBoolean(reader, "empresaPrincipal");
 
             return OrigenBaseDeDatos;

@@ -59,7 +59,7 @@ namespace Evveto.Financ.SP.Configuracion.Infraestructura.Dbo
         private ProcesoServidorDetalle ConvierteReaderAObjeto(IDataReader reader)
         {
             ProcesoServidorDetalle procesoServidorDetalle = new ProcesoServidorDetalle();
-            procesoServidorDetalle.CODIPSDE = (int)ReaderToInt(reader, "CODIPSDE");
+            procesoServidorDetalle.CODIPSDE = ReaderToInt(reader, "CODIPSDE");
             procesoServidorDetalle.servidor = new Servidor();
             procesoServidorDetalle.sucursal = new Sucursal();
             procesoServidorDetalle.caracteristica = new Caracteristica();

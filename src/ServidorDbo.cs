@@ -48,11 +48,11 @@ namespace Evveto.Financ.SP.Configuracion.Infraestructura.Dbo
         private Servidor ConvierteReaderAObjeto(IDataReader reader)
         {
             Servidor servidor = new Servidor();
-            servidor.codigoInterno = (int)ReaderToInt(reader, "CODIPDAS");
-            servidor.Descripcion = (string)ReaderToString(reader, "DESCSERV");
-            servidor.Direccion = (string)ReaderToString(reader, "DIRRSERV");
-            servidor.Sitio = (string)ReaderToString(reader, "SITISERV");
-            servidor.Estado = (string)ReaderToString(reader, "ESTASERV");
+            servidor.codigoInterno = ReaderToInt(reader, "CODIPDAS");
+            servidor.Descripcion = ReaderToString(reader, "DESCSERV");
+            servidor.Direccion = ReaderToString(reader, "DIRRSERV");
+            servidor.Sitio = ReaderToString(reader, "SITISERV");
+            servidor.Estado = ReaderToString(reader, "ESTASERV");
 
             return servidor;
         }

@@ -49,10 +49,10 @@ namespace Evveto.Financ.SP.Configuracion.Infraestructura.Dbo
         private Sucursal ConvierteReaderAObjeto(IDataReader reader)
         {
             Sucursal sucursal = new Sucursal();
-            sucursal.CODIEMPR = (int)ReaderToInt(reader, "CODIEMPR");
-            sucursal.CODISUCU = (int)ReaderToInt(reader, "CODISUCU");
-            sucursal.IDENSUCU = (string)ReaderToString(reader, "IDENSUCU");
-            sucursal.DESCSUCU = (string)ReaderToString(reader, "DESCSUCU");
+            sucursal.CODIEMPR = ReaderToInt(reader, "CODIEMPR");
+            sucursal.CODISUCU = ReaderToInt(reader, "CODISUCU");
+            sucursal.IDENSUCU = ReaderToString(reader, "IDENSUCU");
+            sucursal.DESCSUCU = ReaderToString(reader, "DESCSUCU");
 
             return sucursal;
         }

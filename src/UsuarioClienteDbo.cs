@@ -125,11 +125,11 @@ namespace Evveto.Financ.SP.Configuracion.Infraestructura.Dbo
         private Usuario ConvierteReaderAObjeto(IDataReader reader)
         {
             Usuario usuario = new Usuario();
-            usuario.usuarioCodigo = (int)ReaderToInt(reader, "CODIUSUA");
-            usuario.indentificador = (string)ReaderToString(reader, "IDENUSUA");
-            usuario.nombre = (string)ReaderToString(reader, "NOMBUSUA");
-            usuario.clave = (string)ReaderToString(reader, "CLAVUSUA");
-            usuario.empresaCodigo = (int)ReaderToInt(reader, "ULTIEMPR");
+            usuario.usuarioCodigo = ReaderToInt(reader, "CODIUSUA");
+            usuario.indentificador = ReaderToString(reader, "IDENUSUA");
+            usuario.nombre = ReaderToString(reader, "NOMBUSUA");
+            usuario.clave = ReaderToString(reader, "CLAVUSUA");
+            usuario.empresaCodigo = ReaderToInt(reader, "ULTIEMPR");
 
             if (usuario.empresaCodigo <= 0)
             {
