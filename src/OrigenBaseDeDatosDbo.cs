@@ -83,7 +83,7 @@ namespace Evveto.Financ.SP.Configuracion.Infraestructura.Dbo
 
         public OrigenBaseDeDatos ObtenerOrigenPrincipal()
         {
-            OrigenBaseDeDatos oorigenBaseDeDatos = new OrigenBaseDeDatos();
+            OrigenBaseDeDatos origenBaseDeDatos = new OrigenBaseDeDatos();
 
             string sql = "SELECT NOMBBDAT, NOMBSERV, NOMBEMPR, CODIEMPR, empresaPrincipal FROM AD_PDAF " +
                 "WHERE empresaPrincipal = @empresaPrincipal";
@@ -99,7 +99,7 @@ namespace Evveto.Financ.SP.Configuracion.Infraestructura.Dbo
                     SqlDataReader reader = cmd.ExecuteReader();
 
                     if (reader.Read())
-                        oorigenBaseDeDatos = ConvierteReaderAObjeto(reader);
+                        origenBaseDeDatos = ConvierteReaderAObjeto(reader);
                 }
             }
             catch (InvalidOperationException ex)
@@ -115,18 +115,18 @@ namespace Evveto.Financ.SP.Configuracion.Infraestructura.Dbo
                 throw new ApplicationException("No se pudo obtener datos", ex);
             }
 
-            return oorigenBaseDeDatos;
+            return origenBaseDeDatos;
         }
         private OrigenBaseDeDatos ConvierteReaderAObjeto(IDataReader reader)
         {
-            OrigenBaseDeDatos OrigenBaseDeDatos = new OrigenBaseDeDatos();
-            OrigenBaseDeDatos.empresaCodigo = ReaderToInt(reader, "CODIEMPR");
-            OrigenBaseDeDatos.nombreBaseDeDatos = ReaderToString(reader, "NOMBBDAT");
-            OrigenBaseDeDatos.nombreEmpresa = ReaderToString(reader, "NOMBEMPR");
-            OrigenBaseDeDatos.nombreServidor = ReaderToString(reader, "NOMBSERV");
-            OrigenBaseDeDatos.empresaPrincipal = ReaderToBoolean(reader, "empresaPrincipal");
+            OrigenBaseDeDatos origenBaseDeDatos = new OrigenBaseDeDatos();
+            origenBaseDeDatos.empresaCodigo = ReaderToInt(reader, "CODIEMPR");
+            origenBaseDeDatos.nombreBaseDeDatos = ReaderToString(reader, "NOMBBDAT");
+            origenBaseDeDatos.nombreEmpresa = ReaderToString(reader, "NOMBEMPR");
+            origenBaseDeDatos.nombreServidor = ReaderToString(reader, "NOMBSERV");
+            origenBaseDeDatos.empresaPrincipal = ReaderToBoolean(reader, "empresaPrincipal");
 
-            return OrigenBaseDeDatos;
+            return origenBaseDeDatos;
         }
 
         public bool GuardarActualizar(OrigenBaseDeDatos obj)
