@@ -56,9 +56,9 @@ namespace Evveto.Financ.SP.Configuracion.Infraestructura.Dbo
                                 // Booleans are stored as "1" or "0", for example true becomes "1".
                                 // Every other type is stored as its ToString text.
                                 if (t == typeof(bool))
-                                    config.valor = Convert.ChangeType(valor, t).ToString().Equals("True", StringComparison.InvariantCultureIgnoreCase) ? "1" : "0";
+                                    config.valor = valor.ToString().Equals("True", StringComparison.InvariantCultureIgnoreCase) ? "1" : "0";
                                 else
-                                    config.valor = Convert.ChangeType(valor, t).ToString();
+                                    config.valor = valor.ToString();
 
                                 objDbo.Guardar(config);
                             }

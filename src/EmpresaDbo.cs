@@ -33,9 +33,7 @@ namespace Evveto.Financ.SP.Configuracion.Infraestructura.Dbo
         /// </summary>
         private String StringConexion(FrameWork.Entidad.Conexion informacionConexion)
         {
-            String strConexionMaestra = "";
-
-            strConexionMaestra = @"Data Source=@servidor;Initial Catalog=@baseDeDatos;Integrated Security=@seguridadIntegrada;User ID=@usuario;Password=@password; Encrypt=False";
+            String strConexionMaestra = @"Data Source=@servidor;Initial Catalog=@baseDeDatos;Integrated Security=@seguridadIntegrada;User ID=@usuario;Password=@password; Encrypt=False";
 
             strConexionMaestra = strConexionMaestra.Replace("@servidor", informacionConexion.servidor);
             strConexionMaestra = strConexionMaestra.Replace("@baseDeDatos", informacionConexion.baseDeDatos);
